@@ -5,7 +5,6 @@ using GoogleConnect.Authentication;
 using GoogleConnect.Contacts.Data;
 using GoogleConnect.Helper;
 using System;
-using System.Net;
 
 
 namespace GoogleConnect.Contacts
