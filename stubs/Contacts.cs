@@ -211,9 +211,10 @@ namespace Google.Contacts
         internal static List<Entry> Feed(string uri)
         {
             List<Entry> feed;
-            if (!Feeds.TryGetValue(new Uri(uri).AbsoluteUri, out feed))
+            string key = new Uri(uri).AbsoluteUri;
+            if (!Feeds.TryGetValue(key, out feed))
             {
-                Feeds[new Uri(uri).AbsoluteUri] = feed = new List<Entry>();
+                Feeds[key] = feed = new List<Entry>();
             }
             return feed;
         }
@@ -231,9 +232,20 @@ namespace Google.Contacts
             return entry;
         }
 
-        internal static List<Entry> FeedOf(string self)
+        /// <summary>
+        /// The feed that holds the entry with this URI, and the entry's place in it.
+        /// </summary>
+        internal static List<Entry> FeedOf(string self, out int index)
         {
-            return Feeds.Values.FirstOrDefault(f => f.Any(e => e.Self == self)) ?? throw Fail(HttpStatusCode.NotFound, "Entry not found: " + self);
+            foreach (var feed in Feeds.Values)
+            {
+                index = feed.FindIndex(e => e.Self == self);
+                if (index >= 0)
+                {
+                    return feed;
+                }
+            }
+            throw Fail(HttpStatusCode.NotFound, "Entry not found: " + self);
         }
     }
 
@@ -290,14 +302,15 @@ namespace Google.Contacts
 
         public T Retrieve<T>(Uri entryUri) where T : Entry
         {
-            var entry = ContactsAccount.FeedOf(entryUri.AbsoluteUri).First(e => e.Self == entryUri.AbsoluteUri) as T;
+            int index;
+            var entry = ContactsAccount.FeedOf(entryUri.AbsoluteUri, out index)[index] as T;
             return Stub.Copy(entry ?? throw ContactsAccount.Fail(HttpStatusCode.NotFound, "Entry not found: " + entryUri));
         }
 
         public T Update<T>(T entry) where T : Entry
         {
-            var feed = ContactsAccount.FeedOf(entry.Self);
-            int index = feed.FindIndex(e => e.Self == entry.Self);
+            int index;
+            var feed = ContactsAccount.FeedOf(entry.Self, out index);
             var stored = Stub.Copy(entry);
             stored.Id = feed[index].Id;
             stored.Updated = DateTime.UtcNow;
@@ -310,8 +323,8 @@ namespace Google.Contacts
         /// </summary>
         public void Delete<T>(T entry) where T : Entry
         {
-            var feed = ContactsAccount.FeedOf(entry.Self);
-            int index = feed.FindIndex(e => e.Self == entry.Self);
+            int index;
+            var feed = ContactsAccount.FeedOf(entry.Self, out index);
             var deleted = (Entry)Activator.CreateInstance(feed[index].GetType());
             deleted.Id = feed[index].Id;
             deleted.Self = entry.Self;
