@@ -82,9 +82,13 @@ namespace GoogleConnect.Authentication
             if (_userCredential == null)
             {
                 var authTask = _GetAuth();
-                // A faulted task makes Wait throw AggregateException, so the state check below
-                // does not catch failures.
-                authTask.Wait();
+                // A faulted task makes Wait throw AggregateException; it is caught so that the
+                // state check below reports the failure as unauthenticated.
+                try
+                {
+                    authTask.Wait();
+                }
+                catch (AggregateException) { }
                 if (authTask.IsCompleted && !authTask.IsCanceled && !authTask.IsFaulted)
                 {
                     _userCredential = authTask.Result;

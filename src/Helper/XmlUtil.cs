@@ -204,8 +204,8 @@ namespace GoogleConnect.Helper
 
             /// <summary>
             /// The allowed set is Char from the XML 1.0 spec. Reads hand over UTF-16 units, so a
-            /// value above 0xFFFF never arrives here. Each half of a surrogate pair falls in the
-            /// excluded 0xD800 to 0xDFFF gap and comes back as '?'.
+            /// value above 0xFFFF never arrives here: such a character comes as the two halves of
+            /// a surrogate pair, 0xD800 to 0xDFFF, which are let through for the parser to join.
             /// </summary>
             private bool checkValid(int ch)
             {
@@ -219,6 +219,7 @@ namespace GoogleConnect.Helper
                         break;
                     default:
                         if ((ch >= 0x20 && ch <= 0xD7FF) ||
+                            (ch >= 0xD800 && ch <= 0xDFFF) ||
                             (ch >= 0xE000 && ch <= 0xFFFD) ||
                             (ch >= 0x10000 && ch <= 0x10FFFF))
                         {

@@ -20,12 +20,14 @@ namespace GoogleConnect.Tests
         }
 
         [Fact]
-        public void Authenticate_without_a_client_secret_answers_an_error()
+        public void Authenticate_without_a_client_secret_answers_an_error_and_a_failed_sign_in_FAIL()
         {
             var error = XElement.Parse(new GoogleConnector().InvokeGoogle("Authenticate", "ClientId=id;RefreshToken=r1"));
+            string failed = new GoogleConnector().InvokeGoogle("Authenticate", "ClientId=id;ClientSecret=secret;TokenInfo={\"refresh_token\":\"r1\",\"expires_in\":\"soon\"}");
 
             Assert.Equal("Authenticate", (string)error.Attribute("method"));
             Assert.Equal("Missing required fields.", (string)error.Element("message"));
+            Assert.Equal("FAIL", failed);
         }
 
         [Fact]

@@ -78,6 +78,29 @@ namespace GoogleConnect.Tests
             Assert.Equal("cyd", (string)contact.Element("name").Element("fullname"));
             Assert.Equal("555-0199", (string)contact.Element("phone").Element("number"));
             Assert.Equal("cy@example.com", (string)contact.Element("email").Element("address"));
+            Assert.Equal("1980-05-01", (string)contact.Element("birthday"));
+        }
+
+        [Fact]
+        public void UpdateContact_makes_a_stored_entry_the_only_primary_and_keeps_the_old_primary()
+        {
+            var contact = new ApiContact
+            {
+                Emails = { new EMail { Address = "a@example.com", Primary = true }, new EMail { Address = "b@example.com" } },
+                Phonenumbers = { new PhoneNumber { Value = "555-0001", Primary = true }, new PhoneNumber { Value = "555-0002" } },
+                PostalAddresses = { new StructuredPostalAddress { City = "Oldtown" }, new StructuredPostalAddress { City = "Newtown", Primary = true } }
+            };
+
+            new ContactMapping
+            {
+                Email = new EmailAddressMapping { Address = "b@example.com", Primary = true },
+                Phone = new PhoneMapping { Number = "555-0002", Primary = true },
+                Address = new AddressMapping { City = "Oldtown", Primary = true }
+            }.FillUpdate(ref contact);
+
+            Assert.Equal(new[] { "a@example.com False", "b@example.com True" }, contact.Emails.Select(e => e.Address + " " + e.Primary));
+            Assert.Equal(new[] { "555-0001 False", "555-0002 True" }, contact.Phonenumbers.Select(p => p.Value + " " + p.Primary));
+            Assert.Equal(new[] { "Oldtown True", "Newtown False" }, contact.PostalAddresses.Select(a => a.City + " " + a.Primary));
         }
 
         [Fact]

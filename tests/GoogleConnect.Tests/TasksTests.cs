@@ -38,7 +38,7 @@ namespace GoogleConnect.Tests
         [Fact]
         public void CreateTask_then_GetTasks_returns_the_values_in_list_order()
         {
-            string older = (string)Create("<title>task-create older</title><notes>first</notes><due>2027-01-10T00:00:00Z</due>").Element("id");
+            string older = (string)Create("<title>task-create older</title><notes>first \U0001F34E</notes><due>2027-01-10T00:00:00Z</due>").Element("id");
             string newer = (string)Create("<title>task-create newer</title>").Element("id");
             Create("<title>task-create after older</title>", "<previous>" + older + "</previous>");
 
@@ -47,7 +47,7 @@ namespace GoogleConnect.Tests
             Assert.Equal(new[] { "task-create newer", "task-create older", "task-create after older" }, tasks.Select(t => (string)t.Element("title")));
             Assert.Equal(newer, (string)tasks[0].Element("id"));
             Assert.Equal(older, (string)tasks[1].Element("id"));
-            Assert.Equal("first", (string)tasks[1].Element("notes"));
+            Assert.Equal("first \U0001F34E", (string)tasks[1].Element("notes"));
             Assert.Equal(new DateTime(2027, 1, 10, 0, 0, 0, DateTimeKind.Utc), ((DateTime)tasks[1].Element("due")).ToUniversalTime());
             Assert.Equal("needsAction", (string)tasks[2].Element("status"));
         }

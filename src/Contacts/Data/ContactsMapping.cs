@@ -1,6 +1,7 @@
 using Google.GData.Client;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 
@@ -285,20 +286,21 @@ namespace GoogleConnect.Contacts.Data
             {
                 bool isFind = false;
 
-                // Order matters. The loop stops at the first entry that either matches the address
-                // (only when the request marks it primary) or is already primary. For example,
-                // with [primary a@x, b@x] and a request for primary b@x, the first entry is
-                // reached first and its address becomes b@x, so b@x then appears twice.
+                // A request marked primary first looks for its address among all entries; that
+                // entry becomes the only primary one. Without such a match the primary entry's
+                // address is overwritten. For example, with [primary a@x, b@x] and a request for
+                // primary b@x, b@x becomes primary and a@x stays as a non-primary entry.
+                var match = Email.Primary ? contact.Emails.FirstOrDefault(e => String.Compare(Email.Address, e.Address) == 0) : null;
                 foreach (var e in contact.Emails)
                 {
-                    if (Email.Primary &&
-                        String.Compare(Email.Address, e.Address) == 0)
+                    if (e == match)
                     {
+                        foreach (var other in contact.Emails) other.Primary = false;
                         e.Primary = true;
                         isFind = true;
                         break;
                     }
-                    else if(e.Primary)
+                    else if(e.Primary && match == null)
                     {
                         e.Address = Email.Address;
                         e.Rel = "http://schemas.google.com/g/2005#work";
@@ -318,19 +320,20 @@ namespace GoogleConnect.Contacts.Data
             {
                 bool isFind = false;
 
-                // Same rule as for email: the first entry that matches the number (when the
-                // request marks it primary) or is primary wins, and a primary number is
-                // overwritten in place.
+                // Same rule as for email: a matching number (when the request marks it primary)
+                // becomes the only primary one; otherwise the primary number is overwritten in
+                // place.
+                var match = Phone.Primary ? contact.Phonenumbers.FirstOrDefault(p => String.Compare(Phone.Number, p.Value) == 0) : null;
                 foreach (var p in contact.Phonenumbers)
                 {
-                    if (Phone.Primary &&
-                        String.Compare(Phone.Number, p.Value) == 0)
+                    if (p == match)
                     {
+                        foreach (var other in contact.Phonenumbers) other.Primary = false;
                         p.Primary = true;
                         isFind = true;
                         break;
                     }
-                    else if (p.Primary)
+                    else if (p.Primary && match == null)
                     {
                         p.Value = Phone.Number;
                         p.Rel = "http://schemas.google.com/g/2005#work";
@@ -354,22 +357,24 @@ namespace GoogleConnect.Contacts.Data
             {
                 bool isFind = false;
 
-                foreach (var a in contact.PostalAddresses)
-                {
-                    // A match needs all four fields to be equal. String.Compare here is
-                    // case-sensitive, so "Main St" and "main st" count as different, and a primary
-                    // entry found first is overwritten instead.
-                    if (Address.Primary &&
+                // A match needs all four fields to be equal. String.Compare here is
+                // case-sensitive, so "Main St" and "main st" count as different, and the primary
+                // entry is overwritten instead.
+                var match = Address.Primary ? contact.PostalAddresses.FirstOrDefault(a =>
                         String.Compare(Address.Street, a.Street) == 0 &&
                         String.Compare(Address.Postcode, a.Postcode) == 0 &&
                         String.Compare(Address.City, a.City) == 0 &&
-                        String.Compare(Address.Country, a.Country) == 0)
+                        String.Compare(Address.Country, a.Country) == 0) : null;
+                foreach (var a in contact.PostalAddresses)
+                {
+                    if (a == match)
                     {
+                        foreach (var other in contact.PostalAddresses) other.Primary = false;
                         a.Primary = true;
                         isFind = true;
                         break;
                     }
-                    else if (a.Primary)
+                    else if (a.Primary && match == null)
                     {
                         a.Street = Address.Street;
                         a.Postcode = Address.Postcode;
@@ -397,8 +402,11 @@ namespace GoogleConnect.Contacts.Data
                 }
             }
 
-            // Always assigned. A request without a birthday clears the stored one.
-            contact.ContactEntry.Birthday = BirthDay;
+            // A request without a birthday keeps the stored one.
+            if (BirthDay != null)
+            {
+                contact.ContactEntry.Birthday = BirthDay;
+            }
 
             // A blank FutureId leaves any stored value untouched. Only the first property named
             // FutureId, in any letter case, is updated.

@@ -3,6 +3,7 @@ using Google.GData.Client;
 using Google.GData.Contacts;
 using Newtonsoft.Json;
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace GoogleConnect.Contacts.Data
@@ -115,9 +116,9 @@ namespace GoogleConnect.Contacts.Data
             if (Contact != null)
             {
                 Contact.FillNew(ref contact);
-                // The group Id is used directly as the membership HRef; no check is made for an
-                // existing membership.
-                if (Group != null)
+                // The group Id is used directly as the membership HRef; a group element without
+                // an Id adds no membership.
+                if (Group != null && !string.IsNullOrWhiteSpace(Group.Id))
                     contact.GroupMembership.Add(new GroupMembership() { HRef = Group.Id });
             }
         }
@@ -127,9 +128,8 @@ namespace GoogleConnect.Contacts.Data
             if (Contact != null)
             {
                 Contact.FillUpdate(ref contact);
-                // On update this adds another membership even if the contact is already in that
-                // group.
-                if (Group != null)
+                // A membership is added only when the contact is not already in that group.
+                if (Group != null && !string.IsNullOrWhiteSpace(Group.Id) && !contact.GroupMembership.Any(m => m.HRef == Group.Id))
                     contact.GroupMembership.Add(new GroupMembership() { HRef = Group.Id });
             }
         }
