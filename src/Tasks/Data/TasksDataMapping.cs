@@ -167,10 +167,6 @@ namespace GoogleConnect.Tasks.Data
             {
                 task.Position = Position;
             }
-            if (!string.IsNullOrWhiteSpace(Parent))
-            {
-                task.Parent = Parent;
-            }
             if (!string.IsNullOrWhiteSpace(Notes))
             {
                 task.Notes = Notes;
