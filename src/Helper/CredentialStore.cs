@@ -77,7 +77,7 @@ namespace GoogleConnect.Helper {
     public static CredentialStore Parse(string credentials) {
       // Expects "Key=Value;Key=Value" and matches keys ignoring case. A duplicate key makes
       // ToDictionary throw ArgumentException.
-      var dic = StringUtil.ToDictonary(credentials, '=', ';', StringComparer.OrdinalIgnoreCase);
+      var dic = StringUtil.ToDictionary(credentials, '=', ';', StringComparer.OrdinalIgnoreCase);
       CredentialStore store = null;
       if (dic.ContainsKey("ClientId") && dic.ContainsKey("ClientSecret")) {
         store = new CredentialStore(dic["ClientId"], dic["ClientSecret"]);
@@ -112,7 +112,7 @@ namespace GoogleConnect.Helper {
     /// </summary>
     public static void ParseUpdate(string credentials, ref CredentialStore creds) {
       if (creds != null) {
-        var dic = StringUtil.ToDictonary(credentials, '=', ';', StringComparer.OrdinalIgnoreCase);
+        var dic = StringUtil.ToDictionary(credentials, '=', ';', StringComparer.OrdinalIgnoreCase);
         if (dic.ContainsKey("ClientId") && !string.IsNullOrWhiteSpace(dic["ClientId"])) {
           creds.ClientSecrets.ClientId = dic["ClientId"];
         }

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 
 namespace GoogleConnect.Helper {
     public class StringUtil {
-        public static IDictionary<string, string> ToDictonary(string str, char keySeparator, char separator, System.Collections.Generic.IEqualityComparer<string> keyComparer = null) {
+        public static IDictionary<string, string> ToDictionary(string str, char keySeparator, char separator, System.Collections.Generic.IEqualityComparer<string> keyComparer = null) {
             // Builds pairs from "key=value;" segments, with both parts trimmed. A segment without
             // a value is skipped, and a value cannot contain the separator character. Separators
             // are inserted into a character class unescaped.
